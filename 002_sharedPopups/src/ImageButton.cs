@@ -1,0 +1,99 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+
+internal sealed partial class ImageButton : Control
+{
+    private Image image;
+    private Bitmap imageNormal;
+    private Bitmap imageShadow;
+    private Bitmap imageDisabled;
+    private Color borderColor=ControlPaint.Dark(SystemColors.Control);
+    private bool mouseHover;
+    private bool mouseDown;
+
+    public ImageButton()
+    {
+    }
+
+    protected override void OnMouseEnter(EventArgs e)
+    {
+        mouseHover = true;
+        base.OnMouseEnter(e);
+        Invalidate();
+    }
+
+    protected override void OnMouseLeave(EventArgs e)
+    {
+        mouseHover = false;
+        base.OnMouseLeave(e);
+        Invalidate();
+    }
+
+    protected override void OnMouseDown(MouseEventArgs e)
+    {
+        mouseDown = true;
+        base.OnMouseDown(e);
+        Invalidate();
+    }
+
+    protected override void OnMouseUp(MouseEventArgs e)
+    {
+        mouseDown = false;
+        base.OnMouseUp(e);
+        Invalidate();
+    }
+
+    protected override void OnPaint(PaintEventArgs e)
+    {
+        base.OnPaint(e);
+
+        if (ci() != null)
+        {
+            int imageX = (Width - ci().Width)/2;
+            int imageY = (Height - ci().Height)/2;
+
+            if (!Enabled)
+            {
+                e.Graphics.DrawImage(imageDisabled, imageX, imageY);
+                return;
+            }
+            else
+            {
+                if (!mouseHover)
+                    e.Graphics.DrawImage(imageNormal, imageX, imageY);
+                else
+                {
+                    e.Graphics.DrawImage(imageShadow, imageX + 1, imageY + 1);
+                    e.Graphics.DrawImage(ci(), imageX - 1, imageY - 1);
+                }
+            }
+        }
+
+        if (!mouseDown && !mouseHover)
+        {
+            ControlPaint.DrawBorder(e.Graphics, ClientRectangle, ad(), ButtonBorderStyle.Solid);
+        }
+        else
+        {
+            if (mouseDown)
+            {
+                ControlPaint.DrawBorder3D(e.Graphics, ClientRectangle, Border3DStyle.SunkenInner);
+            }
+            else if (mouseHover)
+            {
+                ControlPaint.DrawBorder3D(e.Graphics, ClientRectangle, Border3DStyle.RaisedInner);
+            }
+        }
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        if (disposing)
+        {
+            cj();
+        }
+
+        base.Dispose(disposing);
+    }
+}

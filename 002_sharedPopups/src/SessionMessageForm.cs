@@ -1,0 +1,51 @@
+using System;
+using System.Threading;
+using System.Windows.Forms;
+using Force.sharedPopups;
+
+internal sealed class SessionMessageForm : Form
+{
+    private LockDetector _lockDetector;
+    private DefaultPopupForm _retvalue;
+
+    private delegate bool SignalWaitDelegate(AutoResetEvent are, PopupFactory @delegate);
+
+    internal delegate DefaultPopupForm PopupFactory();
+
+    public SessionMessageForm()
+    {
+        StartPosition = FormStartPosition.Manual;
+        FormBorderStyle = FormBorderStyle.None;
+        ShowInTaskbar = false;
+        Size = new System.Drawing.Size(10, 10);
+        Location = new System.Drawing.Point(-200, -200);
+        Show();
+        Hide();
+    }
+
+    protected override void OnHandleCreated(EventArgs e)
+    {
+        base.OnHandleCreated(e);
+
+        _lockDetector = new LockDetector(Handle, null);
+    }
+
+    protected override void WndProc(ref Message m)
+    {
+        if (m.Msg == 0x02B1 && _lockDetector != null)
+        {
+            _lockDetector.HandleSessionChange(m.WParam.ToInt32());
+        }
+        base.WndProc(ref m);
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        base.Dispose(disposing);
+
+        if (_lockDetector != null)
+        {
+            _lockDetector.Dispose();
+        }
+    }
+}
