@@ -16,6 +16,55 @@ internal sealed partial class ImageButton : Control
     {
     }
 
+    /// <summary>
+    /// Sets the image, null clearing it, and makes the normal, shadow and disabled bitmaps from it.
+    /// </summary>
+    internal void ad(Image value)
+    {
+        cj();
+        image = value;
+        if (image != null)
+        {
+            imageNormal = new Bitmap(image);
+            // A dark silhouette of the image, drawn under it while the mouse hovers.
+            imageShadow = new Bitmap(image.Width, image.Height);
+            for (int x = 0; x < image.Width; x++)
+                for (int y = 0; y < image.Height; y++)
+                    imageShadow.SetPixel(x, y, Color.FromArgb(imageNormal.GetPixel(x, y).A / 2, Color.Black));
+            imageDisabled = new Bitmap(image.Width, image.Height);
+            using (Graphics g = Graphics.FromImage(imageDisabled))
+                ControlPaint.DrawImageDisabled(g, image, 0, 0, Color.Empty);
+        }
+        Invalidate();
+    }
+
+    internal Image ci()
+    {
+        return image;
+    }
+
+    internal void ad(Color value)
+    {
+        borderColor = value;
+        Invalidate();
+    }
+
+    internal Color ad()
+    {
+        return borderColor;
+    }
+
+    /// <summary>
+    /// Disposes the bitmaps made from the image.
+    /// </summary>
+    internal void cj()
+    {
+        if (imageNormal != null) imageNormal.Dispose();
+        if (imageShadow != null) imageShadow.Dispose();
+        if (imageDisabled != null) imageDisabled.Dispose();
+        imageNormal = imageShadow = imageDisabled = null;
+    }
+
     protected override void OnMouseEnter(EventArgs e)
     {
         mouseHover = true;

@@ -9,4 +9,13 @@ internal static class ResourceStrings
     private static short _bufferShort;
     private static bool _checksum;
     private static byte[] _checksumBuffer;
+
+    /// <summary>
+    /// The program's strings are kept encoded in a resource that these sources do not hold, and
+    /// they are not decoded here: every id gives an empty string.
+    /// </summary>
+    internal static string am(int id)
+    {
+        return "";
+    }
 }

@@ -23,6 +23,33 @@ internal sealed class SessionMessageForm : Form
         Hide();
     }
 
+    /// <summary>
+    /// Runs the factory on this form's thread, keeps the popup it made and sets the event.
+    /// </summary>
+    internal void v(AutoResetEvent are, PopupFactory factory)
+    {
+        if (InvokeRequired)
+            Invoke(new SignalWaitDelegate(SignalWait), are, factory);
+        else
+            SignalWait(are, factory);
+    }
+
+    private bool SignalWait(AutoResetEvent are, PopupFactory factory)
+    {
+        _retvalue = factory();
+        return are.Set();
+    }
+
+    internal DefaultPopupForm ch()
+    {
+        return _retvalue;
+    }
+
+    internal bool v()
+    {
+        return _lockDetector.IsLocked;
+    }
+
     protected override void OnHandleCreated(EventArgs e)
     {
         base.OnHandleCreated(e);

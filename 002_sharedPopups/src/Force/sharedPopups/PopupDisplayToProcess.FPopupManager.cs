@@ -23,7 +23,7 @@ namespace Force.sharedPopups
             lock (_hidenForm)
             {
                 if (formType == 1)
-                    _hidenForm.v(_resetEvent, () => new StatusPopupForm(config));
+                    _hidenForm.v(_resetEvent, () => new StatusPopupForm(_hidenForm.Handle, config));
                 else if (formType == 2)
                     _hidenForm.v(_resetEvent, () => new ImagePopupForm(config));
                 else

@@ -45,15 +45,15 @@ namespace Force.sharedPopups {
             if(timer != null) timer.Dispose();
         }
 
-        internal override void ay(string text) {
-            base.ay(text);
+        internal override void ShowPopup(string text) {
+            base.ShowPopup(text);
             Recalculate(text, lbRec);
             timer.Start();
         }
 
         public override void SetTextB(string infoString) {
             if(InvokeRequired) {
-                Invoke(new j(SetTextB), new object[]{ infoString});
+                Invoke(new SetTextDelegate(SetTextB), new object[]{ infoString});
                 return;
             }
             Recalculate(infoString, lbPcnt);
