@@ -96,7 +96,7 @@ namespace Force.yarTemp.Plugins.networkSharePopup
                 {
                     // Entries are laid out back to back, each Marshal.SizeOf(FILE_INFO_3) bytes
                     // apart.
-                    var iPtr = new IntPtr(buff.ToInt32() + i * Marshal.SizeOf(p));
+                    var iPtr = new IntPtr(buff.ToInt64() + i * Marshal.SizeOf(p));
                     p = (FILE_INFO_3)Marshal.PtrToStructure(iPtr, typeof(FILE_INFO_3));
                     var f = new FEnum(p.fi3_id, p.fi3_username, p.fi3_pathname);
                     if (!_shares.ContainsKey(p.fi3_id))

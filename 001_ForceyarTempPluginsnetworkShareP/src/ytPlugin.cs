@@ -124,6 +124,7 @@ namespace Force.yarTemp.Plugins.networkSharePopup
 
         public void Stop()
         {
+            _nsEnumerator.Stop();
         }
 
         public int GetPluginVersion()

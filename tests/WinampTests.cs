@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using Force.yarTemp.Plugins.winampPopup;
+using Xunit;
+
+[Collection("Winamp")]
+public class WinampTests
+{
+    internal static readonly string State = Path.Combine(Path.GetTempPath(), "winamp-state.txt");
+
+    public WinampTests()
+    {
+        Environment.SetEnvironmentVariable("WINAMP_STATE", State);
+    }
+
+    internal static void Winamp(int status, int pos, string file, string title)
+    {
+        File.WriteAllText(State, "status=" + status + "\npos=" + pos + "\nfile=" + file + "\ntitle=" + title + "\n");
+    }
+
+    internal static bool WaitFor(Func<bool> condition)
+    {
+        for (int i = 0; i < 100 && !condition(); i++)
+            Thread.Sleep(50);
+        return condition();
+    }
+
+    [Fact]
+    public void PluginPrintsEachNewSongWhilePlaying()
+    {
+        File.Delete(State);
+        string tagged = SongInfoTests.WriteTaggedMp3("winamp_song.mp3", "Band", "Record", "Tune");
+        var popups = new List<string>();
+        var plugin = new ytPlugin();
+        plugin.Start((sender, e) => { lock (popups) popups.Add(string.Join(" ", (string[])sender)); }, new Dictionary<string, string>());
+        Thread.Sleep(700);
+        Winamp(1, 2, tagged, "2. Tune - Winamp");
+        Assert.True(WaitFor(() => popups.Count == 1));
+        Winamp(3, 2, tagged, "2. Tune - Winamp [Paused]");
+        Thread.Sleep(1200);
+        Winamp(1, 2, tagged, "2. Tune - Winamp [Paused]");
+        Thread.Sleep(1200);
+        Winamp(1, 3, "/music/Next_One.ogg", "3. Next One - Winamp");
+        Assert.True(WaitFor(() => popups.Count == 2));
+        plugin.Stop();
+        Assert.Equal(new[] { "Band/Record Tune (0:03)", "-- Next One" }, popups);
+    }
+
+    [Fact]
+    public void WinampCodeReadsTheWindow()
+    {
+        File.Delete(State);
+        Assert.Equal(WinampCode.WinampStatus.NotRunning, WinampCode.GetStatus());
+        Assert.False(WinampCode.MonitorChanges());
+
+        Winamp(0, 1, "/music/a.mp3", "Winamp");
+        Assert.Equal(WinampCode.WinampStatus.Stopped, WinampCode.GetStatus());
+        Winamp(3, 1, "/music/a.mp3", "Winamp");
+        Assert.Equal(WinampCode.WinampStatus.Paused, WinampCode.GetStatus());
+        Winamp(1, 1, "/music/a.mp3", "1. a - Winamp");
+        Assert.Equal(WinampCode.WinampStatus.Playing, WinampCode.GetStatus());
+        Assert.Equal("/music/a.mp3", WinampCode.GetCurrentSong());
+
+        Assert.True(WinampCode.MonitorChanges());
+        Assert.False(WinampCode.MonitorChanges());
+        Winamp(1, 1, "/music/a.mp3", "1. a - Winamp [Stopped]");
+        Assert.True(WinampCode.MonitorChanges());
+
+        Winamp(1, 0, "/music/a.mp3", "Winamp");
+        Assert.Null(WinampCode.GetCurrentSong());
+        Winamp(1, -1, "/music/a.mp3", "Winamp");
+        Assert.Null(WinampCode.GetCurrentSong());
+    }
+}
