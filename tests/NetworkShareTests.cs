@@ -17,7 +17,7 @@ public class NetworkShareTests
 
     static void List(params string[] lines)
     {
-        File.WriteAllText(OpenFiles, string.Join("\n", lines) + "\n");
+        Ui.Write(OpenFiles, string.Join("\n", lines) + "\n");
     }
 
     [Fact]

@@ -17,14 +17,7 @@ public class WinampTests
 
     internal static void Winamp(int status, int pos, string file, string title)
     {
-        File.WriteAllText(State, "status=" + status + "\npos=" + pos + "\nfile=" + file + "\ntitle=" + title + "\n");
-    }
-
-    internal static bool WaitFor(Func<bool> condition)
-    {
-        for (int i = 0; i < 100 && !condition(); i++)
-            Thread.Sleep(50);
-        return condition();
+        Ui.Write(State, "status=" + status + "\npos=" + pos + "\nfile=" + file + "\ntitle=" + title + "\n");
     }
 
     [Fact]
@@ -37,13 +30,13 @@ public class WinampTests
         plugin.Start((sender, e) => { lock (popups) popups.Add(string.Join(" ", (string[])sender)); }, new Dictionary<string, string>());
         Thread.Sleep(700);
         Winamp(1, 2, tagged, "2. Tune - Winamp");
-        Assert.True(WaitFor(() => popups.Count == 1));
+        Assert.True(Ui.WaitFor(() => popups.Count == 1));
         Winamp(3, 2, tagged, "2. Tune - Winamp [Paused]");
         Thread.Sleep(1200);
         Winamp(1, 2, tagged, "2. Tune - Winamp [Paused]");
         Thread.Sleep(1200);
         Winamp(1, 3, "/music/Next_One.ogg", "3. Next One - Winamp");
-        Assert.True(WaitFor(() => popups.Count == 2));
+        Assert.True(Ui.WaitFor(() => popups.Count == 2));
         plugin.Stop();
         Assert.Equal(new[] { "Band/Record Tune (0:03)", "-- Next One" }, popups);
     }

@@ -132,7 +132,6 @@ namespace Force.sharedPopups
 
             // Отодвинем кнопку закрытия, т.к. она должна оставаться в правом верхнем углу
             btnHide.Left -= (Width - size.Width);
-            btnHide.Top -= (Height - size.Height);
             
             // Изменим рамер на рамер картинки
             Width = image.Width + 2;
