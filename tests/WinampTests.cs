@@ -66,4 +66,32 @@ public class WinampTests
         Winamp(1, -1, "/music/a.mp3", "Winamp");
         Assert.Null(WinampCode.GetCurrentSong());
     }
+
+    [Fact]
+    public void HotKeyShowsTheSongOrWhyThereIsNone()
+    {
+        string tagged = SongInfoTests.WriteTaggedMp3("hotkey_song.mp3", "Singer", "Album", "Song");
+        Winamp(3, 1, tagged, "1. Song - Winamp");
+        var popups = new List<string>();
+        var plugin = new ytPlugin();
+        plugin.Start((sender, e) => { lock (popups) popups.Add(string.Join(" ", (string[])sender)); }, new Dictionary<string, string>());
+        Ui.Run(() => { plugin.SetHandle(null); return 0; });
+        Action press = () =>
+        {
+            Ui.Xdotool("keydown super+alt+s sleep 0.5 keyup super+alt+s");
+            Thread.Sleep(300);
+        };
+        press();
+        File.Delete(State);
+        press();
+        Winamp(0, 1, tagged, "Winamp");
+        press();
+        Ui.Run(() => { plugin.Stop(); return 0; });
+        Assert.Equal(new[]
+        {
+            "Singer/Album Song (0:03)",
+            "Winamp is not running yarTemp Winamp Plugin 1.0.0.0",
+            "Winamp stopped yarTemp Winamp Plugin 1.0.0.0",
+        }, popups);
+    }
 }
