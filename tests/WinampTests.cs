@@ -78,7 +78,8 @@ public class WinampTests
         Ui.Run(() => { plugin.SetHandle(null); return 0; });
         Action press = () =>
         {
-            Ui.Xdotool("keydown super+alt+s sleep 0.5 keyup super+alt+s");
+            // Away from the popups, so that no window of this process takes the key events.
+            Ui.Xdotool("mousemove 1 1 keydown super+alt+s sleep 0.5 keyup super+alt+s");
             Thread.Sleep(300);
         };
         press();
