@@ -49,8 +49,10 @@ static class Ui
     public static void Write(string path, string text)
     {
         File.WriteAllText(path + ".new", text);
-        File.Delete(path);
-        File.Move(path + ".new", path);
+        if (File.Exists(path))
+            File.Replace(path + ".new", path, null);
+        else
+            File.Move(path + ".new", path);
     }
 
     public static void Xdotool(string args)

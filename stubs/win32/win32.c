@@ -120,14 +120,12 @@ static char *winamp_value(const char *key, char *value, size_t size)
     if (!text) return NULL;
     char *found = NULL;
     size_t keylen = strlen(key);
-    for (char *line = text; line; line = strchr(line, '\n') ? strchr(line, '\n') + 1 : NULL) {
+    for (char *line = text, *next; line && *line && !found; line = next) {
+        next = strchr(line, '\n');
+        if (next) *next++ = 0;
         if (strncmp(line, key, keylen) == 0 && line[keylen] == '=') {
-            size_t len = strcspn(line + keylen + 1, "\r\n");
-            if (len >= size) len = size - 1;
-            memcpy(value, line + keylen + 1, len);
-            value[len] = 0;
+            snprintf(value, size, "%.*s", (int)strcspn(line + keylen + 1, "\r"), line + keylen + 1);
             found = value;
-            break;
         }
     }
     free(text);
@@ -136,9 +134,8 @@ static char *winamp_value(const char *key, char *value, size_t size)
 
 void *FindWindowEx(void *parent, void *childAfter, const char *className, void *windowTitle)
 {
-    char *text = read_text(getenv("WINAMP_STATE"));
-    if (!text) return NULL;
-    free(text);
+    const char *state = getenv("WINAMP_STATE");
+    if (!state || access(state, F_OK) != 0) return NULL;
     return className && strcmp(className, "Winamp v1.x") == 0 ? WINAMP_WINDOW : NULL;
 }
 
