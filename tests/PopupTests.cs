@@ -10,6 +10,12 @@ using Xunit;
 
 public class PopupTests
 {
+    public PopupTests()
+    {
+        // Every test here needs the UI thread that called FPopupManager.InitData.
+        Ui.Run(() => 0);
+    }
+
     static Rectangle Area
     {
         get { return Screen.PrimaryScreen.WorkingArea; }
@@ -17,7 +23,6 @@ public class PopupTests
 
     static StatusPopupForm Status(string textA, PopupConfig config)
     {
-        Ui.Run(() => 0);
         StatusPopupForm form = FPopupManager.ShowStatusForm(textA, "text B", config);
         Assert.True(Ui.WaitFor(() => form.Right == Area.Right), "slid in");
         return form;
@@ -100,7 +105,6 @@ public class PopupTests
     [Fact]
     public void PopupAskedForInAnotherDomainShowsHere()
     {
-        Ui.Run(() => 0);
         StatusPopupForm local = FPopupManagerWrapper.ShowStatusForm("Server", "b", new PopupConfig());
         AppDomain domain = AppDomain.CreateDomain("second", null, AppDomain.CurrentDomain.SetupInformation);
         domain.DoCallBack(ShowFromSecondDomain);

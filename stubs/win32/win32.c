@@ -17,7 +17,6 @@
 #include <sys/uio.h>
 #include <X11/Xlib.h>
 #include <X11/keysym.h>
-#include <mono/metadata/appdomain.h>
 #include <mono/metadata/assembly.h>
 #include <mono/metadata/class.h>
 #include <mono/metadata/object.h>
