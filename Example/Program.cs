@@ -105,7 +105,7 @@ namespace Force.yarTemp.Example
 
         public bool Init(Dictionary<string, string> config)
         {
-            return config.TryGetValue("file", out _fileName);
+            return config.TryGetValue("file", out _fileName) && File.Exists(_fileName);
         }
 
         public double GetTemp()

@@ -95,6 +95,42 @@ public class PopupTests
         Gone(upper);
     }
 
+    static ImagePopupForm Grown()
+    {
+        ImagePopupForm image = FPopupManager.ShowImageForm("Grown", new PopupConfig());
+        image.SetImage(new Bitmap(160, 120));
+        return image;
+    }
+
+    [Fact]
+    public void PopupAboveAGrownImageComesDownOntoIt()
+    {
+        ImagePopupForm image = Grown();
+        StatusPopupForm lower = Status("Lower", new PopupConfig { PopupShowTime = 60 });
+        StatusPopupForm upper = Status("Upper", new PopupConfig { PopupShowTime = 60 });
+        Assert.Equal(image.Top, lower.Bottom);
+        Gone(lower);
+        Assert.True(Ui.WaitFor(() => upper.Bottom == image.Top));
+        StatusPopupForm next = Status("Next", new PopupConfig { PopupShowTime = 60 });
+        Assert.Equal(upper.Top, next.Bottom);
+        Gone(next);
+        Gone(upper);
+        Gone(image);
+    }
+
+    [Fact]
+    public void GrownImageSlidesDownWhenAPopupBelowGoes()
+    {
+        StatusPopupForm lower = Status("Lower", new PopupConfig { PopupShowTime = 60 });
+        StatusPopupForm upper = Status("Upper", new PopupConfig { PopupShowTime = 60 });
+        ImagePopupForm image = Grown();
+        Assert.Equal(upper.Top, image.Bottom - 2);
+        Gone(upper);
+        Assert.True(Ui.WaitFor(() => image.Bottom == lower.Top));
+        Gone(image);
+        Gone(lower);
+    }
+
     public static void ShowFromSecondDomain()
     {
         StatusPopupForm form = FPopupManagerWrapper.ShowStatusForm("From the second domain", "b", new PopupConfig());

@@ -371,9 +371,9 @@ namespace Force.sharedPopups
             if (count > 10)
                 updatePeriod = 5 * count / 10;
 
-            // Сумма высот всех окон, которые выше текущего окна
+            // Сумма высот всех окон, которые ниже текущего окна: начальная высота 44 каждого и их рост
             Rectangle workingArea = Screen.FromControl(this).WorkingArea;
-            int targetY = workingArea.Bottom - Height * (GetStackIndex() + 1) - FPopupManager.GetStackOffsetFor(this);
+            int targetY = workingArea.Bottom - 44 * GetStackIndex() - FPopupManager.GetStackOffsetFor(this) - Height;
 
             if (Top < targetY)
             {

@@ -98,7 +98,7 @@ namespace Force.sharedPopups
                     if (takeIt)
                     {
                         f.SetStackIndex(f.GetStackIndex() - 1);
-                        f.SetStackOffset(f.GetStackOffset() - form.GetStackOffset());
+                        f.SetStackOffset(f.GetStackOffset() - form.GetStackOffset() + GetStackOffsetFor(form));
                         f.RequestSlideOut();
                     }
                     if (f == form)
