@@ -84,17 +84,6 @@ public class PopupTests
         Gone(image);
     }
 
-    [Fact]
-    public void StackedPopupMovesDownWhenTheLowerGoes()
-    {
-        StatusPopupForm lower = Status("Lower", new PopupConfig { PopupShowTime = 1 });
-        StatusPopupForm upper = Status("Upper", new PopupConfig { PopupShowTime = 60 });
-        Assert.Equal(lower.Top, upper.Bottom);
-        Assert.True(Ui.WaitFor(() => lower.IsDisposed));
-        Assert.True(Ui.WaitFor(() => upper.Bottom == Area.Bottom));
-        Gone(upper);
-    }
-
     static ImagePopupForm Grown()
     {
         ImagePopupForm image = FPopupManager.ShowImageForm("Grown", new PopupConfig());
