@@ -61,8 +61,8 @@ public class WinampTests
         Winamp(1, 1, "/music/a.mp3", "1. a - Winamp [Stopped]");
         Assert.True(WinampCode.MonitorChanges());
 
-        Winamp(1, 0, "/music/a.mp3", "Winamp");
-        Assert.Null(WinampCode.GetCurrentSong());
+        Winamp(1, 0, "/music/first.mp3", "Winamp");
+        Assert.Equal("/music/first.mp3", WinampCode.GetCurrentSong());
         Winamp(1, -1, "/music/a.mp3", "Winamp");
         Assert.Null(WinampCode.GetCurrentSong());
     }

@@ -53,9 +53,8 @@ namespace Force.yarTemp.Plugins.winampPopup
 
             string ext = Path.GetExtension(fileName);
 
-            // The extension check is case-sensitive, so ".MP3" files skip tag reading and use the
-            // file name.
-            if (ext == ".mp3" && File.Exists(fileName))
+            // The extension check ignores case, so ".MP3" files are read for tags too.
+            if (String.Equals(ext, ".mp3", StringComparison.OrdinalIgnoreCase) && File.Exists(fileName))
             {
                 try
                 {

@@ -60,9 +60,9 @@ namespace Force.yarTemp.Plugins.winampPopup
                 const int IPC_GETPLAYLISTFILE = 214;
 
                 long posInPlaylist = (long)Methods.SendMessage(mainHandle, WM_USER, 0, (IntPtr)IPC_GETLISTPOS);
-                // 0xFFFFFFFF is -1 seen as an unsigned 32-bit value. Both forms, and position 0,
-                // yield null.
-                if ((posInPlaylist == 0) || (posInPlaylist == (long)-1) || (posInPlaylist == 0xFFFFFFFF))
+                // The position counts from 0; 0xFFFFFFFF is -1 seen as an unsigned 32-bit value.
+                // Both forms of -1 yield null.
+                if ((posInPlaylist == (long)-1) || (posInPlaylist == 0xFFFFFFFF))
                     return null;
 
                 // The returned pointer is an address inside the player's process. So it is read
