@@ -313,6 +313,7 @@ namespace Force.yarTemp.timeGraph
                     HiglightPoint(gr, _maxIdxValue, _graphArrayDataParams[0].MaxColor, true);
                 }
             }
+            gr.Dispose();
             return img;
         }
 
@@ -580,7 +581,7 @@ namespace Force.yarTemp.timeGraph
                             var xx = j.AddHours(-timeDelta * ((i + 1d) / (AdditionalTimeAxisLines + 1d)));
                             if (xx >= _maxTime)
                             {
-                                break;
+                                continue;
                             }
                             var x = GetX(xx);
                             g.DrawLine(p2, new PointF(x, Border + 1),
