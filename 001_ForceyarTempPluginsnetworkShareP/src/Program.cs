@@ -58,11 +58,15 @@ namespace Force.yarTemp.Plugins.networkSharePopup
             _delegate = d;
             // The refresh time is in milliseconds for both the first delay and the period; 600
             // polls a little under twice a second.
-            _timer = new Timer(b => Enum(true), null, refreshTime, refreshTime);
+            // A tick may come during the startup passes or a slow pass: passes take turns.
+            _timer = new Timer(b => { lock (_shares) Enum(true); }, null, refreshTime, refreshTime);
             // Two silent passes: the first records current files as newly started, the second
             // clears that mark, so files already open at startup never raise an Opened alert.
-            Enum(false);
-            Enum(false);
+            lock (_shares)
+            {
+                Enum(false);
+                Enum(false);
+            }
         }
 
         public void Stop()
