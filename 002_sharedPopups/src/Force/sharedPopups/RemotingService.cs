@@ -4,6 +4,7 @@ using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
 using System.Runtime.Serialization.Formatters;
+using System.Security.Principal;
 
 namespace Force.sharedPopups
 {
@@ -21,7 +22,7 @@ namespace Force.sharedPopups
             {
                 var props = new Dictionary<string, string>();
                 props.Add("portName", "TestPortName");
-                props.Add("authorizedGroup", "Everyone");
+                props.Add("authorizedGroup", WindowsIdentity.GetCurrent().Name);
 
                 // Далеко не факт что последующий код до секурити сработает корректно
                 var serverSinkProvider = new BinaryServerFormatterSinkProvider();
@@ -40,7 +41,8 @@ namespace Force.sharedPopups
             }
             catch (RemotingException)
             {
-                ChannelServices.UnregisterChannel(_ipcChannelServer);
+                if (_ipcChannelServer != null)
+                    ChannelServices.UnregisterChannel(_ipcChannelServer);
                 _ipcChannelServer = null;
                 return false;
             }
@@ -90,6 +92,8 @@ namespace Force.sharedPopups
                 ChannelServices.UnregisterChannel(_ipcChannelServer);
             if (_ipcChannelClient != null)
                 ChannelServices.UnregisterChannel(_ipcChannelClient);
+            _ipcChannelServer = null;
+            _ipcChannelClient = null;
         }
 
         private static RemotePopupManager _service;
