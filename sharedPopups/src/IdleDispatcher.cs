@@ -15,7 +15,7 @@ internal static class IdleDispatcher
     /// <summary>
     /// Called on the UI thread of the control, whose message loop then runs the handler.
     /// </summary>
-    internal static void r(Control control, EventHandler handler)
+    internal static void Add(Control control, EventHandler handler)
     {
         if (!_handlers.Contains(handler))
             _handlers.Add(handler);
@@ -31,7 +31,7 @@ internal static class IdleDispatcher
         _isAttached = true;
     }
 
-    internal static void r(EventHandler handler)
+    internal static void Remove(EventHandler handler)
     {
         _handlers.Remove(handler);
     }

@@ -19,9 +19,9 @@ internal sealed partial class ImageButton : Control
     /// <summary>
     /// Sets the image, null clearing it, and makes the normal, shadow and disabled bitmaps from it.
     /// </summary>
-    internal void ad(Image value)
+    internal void SetImage(Image value)
     {
-        cj();
+        DisposeBitmaps();
         image = value;
         if (image != null)
         {
@@ -38,18 +38,18 @@ internal sealed partial class ImageButton : Control
         Invalidate();
     }
 
-    internal Image ci()
+    internal Image GetImage()
     {
         return image;
     }
 
-    internal void ad(Color value)
+    internal void SetBorderColor(Color value)
     {
         borderColor = value;
         Invalidate();
     }
 
-    internal Color ad()
+    internal Color GetBorderColor()
     {
         return borderColor;
     }
@@ -57,7 +57,7 @@ internal sealed partial class ImageButton : Control
     /// <summary>
     /// Disposes the bitmaps made from the image.
     /// </summary>
-    internal void cj()
+    internal void DisposeBitmaps()
     {
         if (imageNormal != null) imageNormal.Dispose();
         if (imageShadow != null) imageShadow.Dispose();
@@ -97,10 +97,10 @@ internal sealed partial class ImageButton : Control
     {
         base.OnPaint(e);
 
-        if (ci() != null)
+        if (GetImage() != null)
         {
-            int imageX = (Width - ci().Width)/2;
-            int imageY = (Height - ci().Height)/2;
+            int imageX = (Width - GetImage().Width)/2;
+            int imageY = (Height - GetImage().Height)/2;
 
             if (!Enabled)
             {
@@ -114,14 +114,14 @@ internal sealed partial class ImageButton : Control
                 else
                 {
                     e.Graphics.DrawImage(imageShadow, imageX + 1, imageY + 1);
-                    e.Graphics.DrawImage(ci(), imageX - 1, imageY - 1);
+                    e.Graphics.DrawImage(GetImage(), imageX - 1, imageY - 1);
                 }
             }
         }
 
         if (!mouseDown && !mouseHover)
         {
-            ControlPaint.DrawBorder(e.Graphics, ClientRectangle, ad(), ButtonBorderStyle.Solid);
+            ControlPaint.DrawBorder(e.Graphics, ClientRectangle, GetBorderColor(), ButtonBorderStyle.Solid);
         }
         else
         {
@@ -140,7 +140,7 @@ internal sealed partial class ImageButton : Control
     {
         if (disposing)
         {
-            cj();
+            DisposeBitmaps();
         }
 
         base.Dispose(disposing);

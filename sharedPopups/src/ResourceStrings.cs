@@ -14,7 +14,7 @@ internal static class ResourceStrings
     /// The program's strings are kept encoded in a resource that these sources do not hold, and
     /// they are not decoded here: every id gives an empty string.
     /// </summary>
-    internal static string am(int id)
+    internal static string GetString(int id)
     {
         return "";
     }

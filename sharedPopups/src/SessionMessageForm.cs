@@ -26,7 +26,7 @@ internal sealed class SessionMessageForm : Form
     /// <summary>
     /// Runs the factory on this form's thread, keeps the popup it made and sets the event.
     /// </summary>
-    internal void v(AutoResetEvent are, PopupFactory factory)
+    internal void CreatePopup(AutoResetEvent are, PopupFactory factory)
     {
         if (InvokeRequired)
             Invoke(new SignalWaitDelegate(SignalWait), are, factory);
@@ -40,12 +40,12 @@ internal sealed class SessionMessageForm : Form
         return are.Set();
     }
 
-    internal DefaultPopupForm ch()
+    internal DefaultPopupForm GetPopup()
     {
         return _retvalue;
     }
 
-    internal bool v()
+    internal bool IsLocked()
     {
         return _lockDetector.IsLocked;
     }

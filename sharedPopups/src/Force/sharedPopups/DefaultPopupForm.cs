@@ -32,8 +32,8 @@ namespace Force.sharedPopups
             
             InitializeComponent();
 
-            ((ImageButton) btnAbort).ad(GetImage("cross"));
-            ((ImageButton) btnHide).ad(GetImage("minus"));
+            ((ImageButton) btnAbort).SetImage(GetImage("cross"));
+            ((ImageButton) btnHide).SetImage(GetImage("minus"));
 
             // Вырубаем кнопку отмены
             btnAbort.Enabled = false;
@@ -79,7 +79,7 @@ namespace Force.sharedPopups
 
             if (disposing)
             {
-                IdleDispatcher.r(AnimateShow);
+                IdleDispatcher.Remove(AnimateShow);
             }
         }
         [System.Runtime.InteropServices.DllImport("user32.dll", CharSet = System.Runtime.InteropServices.CharSet.Auto, ExactSpelling = true)]
@@ -116,8 +116,8 @@ namespace Force.sharedPopups
             // 
             // resSpinner1
             // 
-            ((ImageButton) btnAbort).ad(Color.FromArgb(143, 140, 127));
-            ((ImageButton) btnAbort).ad((Image)null);
+            ((ImageButton) btnAbort).SetBorderColor(Color.FromArgb(143, 140, 127));
+            ((ImageButton) btnAbort).SetImage(null);
             btnAbort.Location = new Point(170, 10);
             btnAbort.Name = "resSpinner1";
             btnAbort.Size = new Size(23, 23);
@@ -135,8 +135,8 @@ namespace Force.sharedPopups
             // 
             // resDismiss1
             // 
-            ((ImageButton) btnHide).ad(Color.FromArgb(143, 140, 127));
-            ((ImageButton) btnHide).ad((Image)null);
+            ((ImageButton) btnHide).SetBorderColor(Color.FromArgb(143, 140, 127));
+            ((ImageButton) btnHide).SetImage(null);
             btnHide.Location = new Point(202, 10);
             btnHide.Name = "resDismiss1";
             btnHide.Size = new Size(23, 23);
@@ -273,7 +273,7 @@ namespace Force.sharedPopups
                 }
                 else
                 {
-                    IdleDispatcher.r(AnimateShow);
+                    IdleDispatcher.Remove(AnimateShow);
                     _onprocessing = false;
                     return;
                 }
@@ -289,7 +289,7 @@ namespace Force.sharedPopups
                 }
             }else
             {
-                IdleDispatcher.r(AnimateShow);
+                IdleDispatcher.Remove(AnimateShow);
                 _onprocessing = false;
                 // Форма скрылась
                 // Скрыть форму
@@ -314,7 +314,7 @@ namespace Force.sharedPopups
             }
 
 
-            IdleDispatcher.r(this, AnimateMove);
+            IdleDispatcher.Add(this, AnimateMove);
         }
         public bool IsShow
         {
@@ -345,7 +345,7 @@ namespace Force.sharedPopups
             SetTextA(textA);
             ShowWindow(Handle, 4);
             _onprocessing = true;
-            IdleDispatcher.r(this, AnimateShow);
+            IdleDispatcher.Add(this, AnimateShow);
             Refresh();
         }
 
@@ -380,7 +380,7 @@ namespace Force.sharedPopups
                 Top += Math.Min(targetY - Top, updatePeriod);
                 return;
             }
-            IdleDispatcher.r(AnimateMove);
+            IdleDispatcher.Remove(AnimateMove);
         }
 
         /// <summary>
@@ -409,7 +409,7 @@ namespace Force.sharedPopups
             // Указывает на то, что окно закрыто/закрывается
             _show = false;
             _targetCoordinate = Screen.FromControl(this).WorkingArea.Right + Width;
-            IdleDispatcher.r(this, AnimateShow);
+            IdleDispatcher.Add(this, AnimateShow);
             _onprocessing = true;
         }
 

@@ -23,15 +23,15 @@ namespace Force.sharedPopups
             lock (_hidenForm)
             {
                 if (formType == 1)
-                    _hidenForm.v(_resetEvent, () => new StatusPopupForm(_hidenForm.Handle, config));
+                    _hidenForm.CreatePopup(_resetEvent, () => new StatusPopupForm(_hidenForm.Handle, config));
                 else if (formType == 2)
-                    _hidenForm.v(_resetEvent, () => new ImagePopupForm(config));
+                    _hidenForm.CreatePopup(_resetEvent, () => new ImagePopupForm(config));
                 else
-                    _hidenForm.v(_resetEvent, () => new DefaultPopupForm(config));
+                    _hidenForm.CreatePopup(_resetEvent, () => new DefaultPopupForm(config));
 
                 _resetEvent.WaitOne();
 
-                return _hidenForm.ch();
+                return _hidenForm.GetPopup();
             }
         }
 
@@ -156,7 +156,7 @@ namespace Force.sharedPopups
         {
             get
             {
-                return _hidenForm.v();
+                return _hidenForm.IsLocked();
             }
         }
 

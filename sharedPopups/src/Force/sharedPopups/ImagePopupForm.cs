@@ -16,7 +16,7 @@ namespace Force.sharedPopups
         private string _baseText;
         private int _iter;
         private string _failText = "Ошибка";
-        private string _completedPart = ResourceStrings.am(551558418);
+        private string _completedPart = ResourceStrings.GetString(551558418);
 
         internal ImagePopupForm(PopupConfig config) : base(config)
         {
