@@ -41,7 +41,7 @@ public class PopupTests
 
     static void SessionMessage(int wParam)
     {
-        var hidden = (Form)typeof(FPopupManager).GetField("_hidenForm", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        var hidden = (Form)typeof(FPopupManager).GetField("_hiddenForm", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         MethodInfo wndProc = hidden.GetType().GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance);
         Ui.Run(() => wndProc.Invoke(hidden, new object[] { Message.Create(hidden.Handle, 0x02B1, (IntPtr)wParam, IntPtr.Zero) }));
     }

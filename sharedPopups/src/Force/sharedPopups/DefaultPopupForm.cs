@@ -141,7 +141,7 @@ namespace Force.sharedPopups
             btnHide.Name = "resDismiss1";
             btnHide.Size = new Size(23, 23);
             btnHide.TabIndex = 3;
-            btnHide.Click += new EventHandler(AnimateHide);
+            btnHide.Click += AnimateHide;
             // 
             // StatusForm
             // 

@@ -13,25 +13,25 @@ namespace Force.sharedPopups
 
         private static readonly AutoResetEvent _resetEvent = new AutoResetEvent(false);
         private static readonly List<DefaultPopupForm> _popupFormsList = new List<DefaultPopupForm>();
-        private static SessionMessageForm _hidenForm;
+        private static SessionMessageForm _hiddenForm;
 
-        private static DefaultPopupForm AddResourceMessage(int formType, PopupConfig config)
+        private static DefaultPopupForm CreatePopupForm(int formType, PopupConfig config)
         {
-            if (_hidenForm == null)
+            if (_hiddenForm == null)
                 return null;
 
-            lock (_hidenForm)
+            lock (_hiddenForm)
             {
                 if (formType == 1)
-                    _hidenForm.CreatePopup(_resetEvent, () => new StatusPopupForm(_hidenForm.Handle, config));
+                    _hiddenForm.CreatePopup(_resetEvent, () => new StatusPopupForm(_hiddenForm.Handle, config));
                 else if (formType == 2)
-                    _hidenForm.CreatePopup(_resetEvent, () => new ImagePopupForm(config));
+                    _hiddenForm.CreatePopup(_resetEvent, () => new ImagePopupForm(config));
                 else
-                    _hidenForm.CreatePopup(_resetEvent, () => new DefaultPopupForm(config));
+                    _hiddenForm.CreatePopup(_resetEvent, () => new DefaultPopupForm(config));
 
                 _resetEvent.WaitOne();
 
-                return _hidenForm.GetPopup();
+                return _hiddenForm.GetPopup();
             }
         }
 
@@ -113,13 +113,13 @@ namespace Force.sharedPopups
 
         public static void InitData()
         {
-            if(_hidenForm==null)
-                _hidenForm = new SessionMessageForm();
+            if(_hiddenForm==null)
+                _hiddenForm = new SessionMessageForm();
         }
 
         public static StatusPopupForm ShowStatusForm(string textA, string textB, PopupConfig config)
         {
-            DefaultPopupForm form = AddResourceMessage(1, config);
+            DefaultPopupForm form = CreatePopupForm(1, config);
             AddPopupFormToList(form);
 
             form.ShowPopup(textA);
@@ -130,7 +130,7 @@ namespace Force.sharedPopups
 
         public static ImagePopupForm ShowImageForm(string textA, PopupConfig config)
         {
-            ImagePopupForm form = (ImagePopupForm)AddResourceMessage(2, config);
+            ImagePopupForm form = (ImagePopupForm)CreatePopupForm(2, config);
             AddPopupFormToList(form);
 
             form.ShowPopup(textA);
@@ -156,7 +156,7 @@ namespace Force.sharedPopups
         {
             get
             {
-                return _hidenForm.IsLocked();
+                return _hiddenForm.IsLocked();
             }
         }
 
@@ -180,8 +180,7 @@ namespace Force.sharedPopups
         {
             try
             {
-                object obj = RemotingService.GetPopupManager().ShowStatusForm(textA, textB, config);
-                return (StatusPopupForm) obj;
+                return RemotingService.GetPopupManager().ShowStatusForm(textA, textB, config);
             }
             catch (Exception)
             {

@@ -29,8 +29,8 @@ namespace Force.sharedPopups
             pictureBox1.Location = new Point(1, 1);
             pictureBox1.Visible = false;
 
-            pictureBox1.LoadCompleted += wc_DownloadFileCompleted;
-            pictureBox1.LoadProgressChanged += wc_DownloadProgressChanged;
+            pictureBox1.LoadCompleted += pictureBox1_LoadCompleted;
+            pictureBox1.LoadProgressChanged += pictureBox1_LoadProgressChanged;
 
             timer = new Timer();
             timer.Interval = 200;
@@ -39,7 +39,7 @@ namespace Force.sharedPopups
             Controls.Add(pictureBox1);
         }
 
-        private void wc_DownloadProgressChanged(object sender, ProgressChangedEventArgs e)
+        private void pictureBox1_LoadProgressChanged(object sender, ProgressChangedEventArgs e)
         {
             SetTextB(string.Format("Загруженно {0}% из {1}", e.ProgressPercentage, _completedPart));
         }
@@ -77,7 +77,7 @@ namespace Force.sharedPopups
 
             lbPcnt.Visible = true;
 
-            wc_DownloadProgressChanged(this, new ProgressChangedEventArgs(0, null));
+            pictureBox1_LoadProgressChanged(this, new ProgressChangedEventArgs(0, null));
 
             pictureBox1.LoadAsync(url);
 
@@ -89,7 +89,7 @@ namespace Force.sharedPopups
             _completedPart = completedPart;
         }
 
-        private void wc_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
+        private void pictureBox1_LoadCompleted(object sender, AsyncCompletedEventArgs e)
         {
             if (!e.Cancelled && e.Error == null)
             {
@@ -136,7 +136,7 @@ namespace Force.sharedPopups
             // Изменим рамер на рамер картинки
             Width = image.Width + 2;
             
-            var widthDelta = image.Height - Height;
+            var heightDelta = image.Height - Height;
 
             Height = image.Height + 2;
 
@@ -147,7 +147,7 @@ namespace Force.sharedPopups
 
             Refresh();
             
-            FPopupManager.ShiftStackedPopups(this, widthDelta);
+            FPopupManager.ShiftStackedPopups(this, heightDelta);
         }
 
         /// <summary>
