@@ -290,11 +290,11 @@ namespace Force.yarTemp.timeGraph
                     DrawGraphLines(gr, _graphArrayData[i], c.LineColor == Color.Empty ? DefaultLineColor : c.LineColor);
                     if (c.ShowMin)
                     {
-                        HiglightPoint(gr, c._minIdxValue, c.MinColor, false);
+                        HighlightPoint(gr, c._minIdxValue, c.MinColor, false);
                     }
                     if (c.ShowMax)
                     {
-                        HiglightPoint(gr, c._maxIdxValue, c.MaxColor, true);
+                        HighlightPoint(gr, c._maxIdxValue, c.MaxColor, true);
                     }
 
                 }
@@ -306,11 +306,11 @@ namespace Force.yarTemp.timeGraph
                 {
                     // The band is marked at the extremes across all series, using series 0's
                     // colors.
-                    HiglightPoint(gr, _minIdxValue, _graphArrayDataParams[0].MinColor, false);
+                    HighlightPoint(gr, _minIdxValue, _graphArrayDataParams[0].MinColor, false);
                 }
                 if (_graphArrayDataParams[0].ShowMax)
                 {
-                    HiglightPoint(gr, _maxIdxValue, _graphArrayDataParams[0].MaxColor, true);
+                    HighlightPoint(gr, _maxIdxValue, _graphArrayDataParams[0].MaxColor, true);
                 }
             }
             gr.Dispose();
@@ -462,7 +462,7 @@ namespace Force.yarTemp.timeGraph
 
         }
 
-        private void HiglightPoint(Graphics g, GData data, Color color, bool isUp)
+        private void HighlightPoint(Graphics g, GData data, Color color, bool isUp)
         {
             var p = GetPoint(data);
             using (var b = new SolidBrush(color))
@@ -752,7 +752,7 @@ namespace Force.yarTemp.timeGraph
                     var idx = j - i + AvgCount / 2; 
                     if (idx >= 0 && idx < data.Count)
                     {
-                        sum += data[j - i + AvgCount / 2].Value;
+                        sum += data[idx].Value;
                         c++;
                     }
                 }
