@@ -21,7 +21,7 @@ namespace Force.yarTemp.Plugins.winampPopup
         /// WinampCode uses them.
         /// </summary>
         [DllImport("user32.dll")]
-        public static extern IntPtr SendMessage(IntPtr hWnd, uint message, int lParam, IntPtr wParam);
+        public static extern IntPtr SendMessage(IntPtr hWnd, uint message, int wParam, IntPtr lParam);
 
         [DllImport("user32.dll")]
         internal static extern int GetWindowThreadProcessId(IntPtr hWnd, ref int lpdwProcessId);

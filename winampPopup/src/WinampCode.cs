@@ -62,7 +62,7 @@ namespace Force.yarTemp.Plugins.winampPopup
                 long posInPlaylist = (long)Methods.SendMessage(mainHandle, WM_USER, 0, (IntPtr)IPC_GETLISTPOS);
                 // The position counts from 0; 0xFFFFFFFF is -1 seen as an unsigned 32-bit value.
                 // Both forms of -1 yield null.
-                if ((posInPlaylist == (long)-1) || (posInPlaylist == 0xFFFFFFFF))
+                if ((posInPlaylist == -1) || (posInPlaylist == 0xFFFFFFFF))
                     return null;
 
                 // The returned pointer is an address inside the player's process. So it is read
@@ -83,10 +83,10 @@ namespace Force.yarTemp.Plugins.winampPopup
                 // Reads at most 499 bytes, so paths longer than about 249 UTF-16 characters are
                 // cut off.
                 byte[] filePath = new byte[500];
-                int dummy = 0;
-                Methods.ReadProcessMemory(hProcess, stringWithCurrentSongPtr, filePath, filePath.Length - 1, ref dummy);
+                int bytesRead = 0;
+                Methods.ReadProcessMemory(hProcess, stringWithCurrentSongPtr, filePath, filePath.Length - 1, ref bytesRead);
                 Methods.CloseHandle(hProcess);
-                if (dummy == 0)
+                if (bytesRead == 0)
                     return null;
 
                 int length = 0;
@@ -116,12 +116,12 @@ namespace Force.yarTemp.Plugins.winampPopup
             // The window caption is the change signal, so any caption change counts as a new song.
             StringBuilder windowCaption = new StringBuilder(500);
             Methods.GetWindowText(mainHandle, windowCaption, 500);
-            string windowCaption2 = windowCaption.ToString();
+            string caption = windowCaption.ToString();
             // The first call, or the first after the window disappears, always reports a change
             // because _prevCaption is null.
-            if (windowCaption2 != _prevCaption)
+            if (caption != _prevCaption)
             {
-                _prevCaption = windowCaption2;
+                _prevCaption = caption;
                 return true;
             }
 
