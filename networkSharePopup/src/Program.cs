@@ -9,9 +9,7 @@ namespace Force.yarTemp.Plugins.networkSharePopup
         {
             var p = new ytPlugin();
             // Empty config, so the defaults apply: closed files shown and a 600 ms refresh.
-            p.Start(PopupRef, new Dictionary<string, string>{
-
-            });
+            p.Start(PopupRef, new Dictionary<string, string>());
             p.SetHandle(null);
             Console.ReadLine();
             p.Stop();
@@ -20,8 +18,8 @@ namespace Force.yarTemp.Plugins.networkSharePopup
         private static void PopupRef(object sender, EventArgs e)
         {
             // Prints only the label and file path; the colour element is ignored.
-            var eventArgs = sender as object[];
-            Console.WriteLine(string.Join(" ", eventArgs[0] as string, eventArgs[1] as string));
+            var popup = sender as object[];
+            Console.WriteLine(string.Join(" ", popup[0] as string, popup[1] as string));
         }
     }
 }
